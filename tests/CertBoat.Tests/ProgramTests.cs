@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Melvavik.CertBoat.Tests
@@ -10,6 +15,7 @@ namespace Melvavik.CertBoat.Tests
     // with its own CertBoat.exe.config and its own XDG_DATA_HOME.
     public class ProgramTests : IDisposable
     {
+        private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         private static readonly string OutputFolder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "CertBoat.Tests"), Path.Combine("src", "CertBoat"));
         private static readonly string Version = typeof(ExtractException).Assembly.GetName().Version.ToString();
 
@@ -51,9 +57,61 @@ namespace Melvavik.CertBoat.Tests
             }
         }
 
+        private static void SetCabinetUris(string folder, params string[] uris)
+        {
+            XDocument config = XDocument.Load(Path.Combine(Root, "stubs", "CertBoat.exe.config"));
+            config.Descendants("ArrayOfString").Single().ReplaceNodes(uris.Select(uri => new XElement("string", uri)));
+            config.Save(Path.Combine(folder, "bin", "CertBoat.exe.config"));
+        }
+
+        private static string[] StoreFiles(string folder)
+        {
+            string store = Path.Combine(folder, "data", "SystemCertificates", "trust", "CTLs");
+            return Directory.Exists(store) ? Directory.GetFiles(store) : new string[0];
+        }
+
         private static string JobFile(string folder)
         {
             return Path.Combine(folder, "data", "Tasks", "CertBoat.job");
+        }
+
+        // Serves the files of the repository over HTTP on 127.0.0.1 and notes each request's User-Agent.
+        private static HttpListener Serve(List<string> userAgents)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        lock (userAgents)
+                            userAgents.Add(context.Request.UserAgent);
+                        string path = Path.Combine(Root, context.Request.Url.AbsolutePath.TrimStart('/'));
+                        if (File.Exists(path))
+                        {
+                            byte[] body = File.ReadAllBytes(path);
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                        }
+                        else
+                            context.Response.StatusCode = 404;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // The listener was stopped.
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
         }
 
         [Fact]
@@ -123,6 +181,57 @@ namespace Melvavik.CertBoat.Tests
             Assert.Equal(0, Run(folder, out output, "-removescheduledtask"));
             Assert.False(File.Exists(JobFile(folder)));
             Assert.Equal(1, Run(folder, out output, "--remove-scheduled-task"));
+        }
+
+        [Fact]
+        public void UpdateAddsEachCabinetsFileToTrustStoreAndGoesOnAfterFailure()
+        {
+            List<string> userAgents = new List<string>();
+            HttpListener listener = Serve(userAgents);
+            try
+            {
+                string folder = NewFolder(), output;
+                string[] uris = { "stubs/ctldl/authrootstl.cab", "missing.cab", "stubs/ctldl/disallowedcertstl.cab" };
+                SetCabinetUris(folder, uris.Select(uri => listener.Prefixes.Single() + uri).ToArray());
+
+                Assert.Equal(0, Run(folder, out output));
+                foreach (string uri in new[] { uris[0], uris[2] })
+                    Assert.Contains("Added the trust list from " + listener.Prefixes.Single() + uri, output);
+                string[] expected = { "authroot.stl", "disallowedcert.stl" };
+                Assert.Equal(expected.Select(name => Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Root, "stubs", "ctldl", name)))).OrderBy(s => s),
+                    StoreFiles(folder).Select(file => Convert.ToBase64String(File.ReadAllBytes(file))).OrderBy(s => s));
+                Assert.Equal(Enumerable.Repeat("CertBoat/" + Version, 3), userAgents);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Theory]
+        [InlineData(null, "No cabinet URIs are set.")]
+        [InlineData("no uri", "Invalid cabinet URI")]
+        [InlineData("{0}missing.cab", "Could not download {0}missing.cab")]
+        [InlineData("{0}stubs/ctldl/authroot.stl", "Could not extract the trust list from {0}stubs/ctldl/authroot.stl")]
+        [InlineData("{0}tests/CertBoat.Tests/twofiles.cab", "The cabinet holds more than one file.")]
+        [InlineData("{0}tests/CertBoat.Tests/notder.cab", "Could not add the trust list from {0}tests/CertBoat.Tests/notder.cab")]
+        public void UpdateFailureIsPrintedAndExitsOneWhenNothingApplied(string uri, string message)
+        {
+            HttpListener listener = Serve(new List<string>());
+            try
+            {
+                string folder = NewFolder(), output;
+                string prefix = listener.Prefixes.Single();
+                SetCabinetUris(folder, uri == null ? new string[0] : new[] { string.Format(uri, prefix) });
+
+                Assert.Equal(1, Run(folder, out output, "-update"));
+                Assert.Contains(string.Format(message, prefix), output);
+                Assert.Empty(StoreFiles(folder));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
