@@ -19,21 +19,21 @@ namespace Melvavik.CertBoat.Tests
         private static readonly string OutputFolder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "CertBoat.Tests"), Path.Combine("src", "CertBoat"));
         private static readonly string Version = typeof(ExtractException).Assembly.GetName().Version.ToString();
 
-        private string folder;
+        private string tempFolder;
 
         public void Dispose()
         {
-            if (folder != null)
-                Directory.Delete(folder, true);
+            if (tempFolder != null)
+                Directory.Delete(tempFolder, true);
         }
 
         private string NewFolder()
         {
-            folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(Path.Combine(folder, "bin"));
+            tempFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(tempFolder, "bin"));
             foreach (string file in Directory.GetFiles(OutputFolder))
-                File.Copy(file, Path.Combine(folder, "bin", Path.GetFileName(file)));
-            return folder;
+                File.Copy(file, Path.Combine(tempFolder, "bin", Path.GetFileName(file)));
+            return tempFolder;
         }
 
         private static int Run(string folder, out string output, params string[] args)
