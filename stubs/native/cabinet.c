@@ -199,10 +199,13 @@ int FDICopy(FDI *fdi, const char *cabinet, const char *cabPath, int flags, PFNFD
             n.hf = fdi->out = notify(fdintCOPY_FILE, &n);
             if (fdi->out == -1)
                 error = 11;
-            else if (fdi->out != 0 && cabd->extract(cabd, file, file->filename) != MSPACK_ERR_OK)
-                error = errors[cabd->last_error(cabd)];
-            else if (fdi->out != 0 && !notify(fdintCLOSE_FILE_INFO, &n))
-                error = 11;
+            else if (fdi->out != 0)
+            {
+                if (cabd->extract(cabd, file, file->filename) != MSPACK_ERR_OK)
+                    error = errors[cabd->last_error(cabd)];
+                else if (!notify(fdintCLOSE_FILE_INFO, &n))
+                    error = 11;
+            }
         }
         cabd->close(cabd, cab);
     }
